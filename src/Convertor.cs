@@ -13,11 +13,11 @@ namespace SybeFen
     /// </summary>
     class Convertor
     {
-        private PearlAttributeDictionary dictionary = null;
+        private FixtureAttributeDictionary dictionary = null;
 
         public Convertor()
         {
-            dictionary = PearlAttributeDictionary.getStaticDictionary();
+            dictionary = FixtureAttributeDictionary.getStaticDictionary();
         }
 
         /// <summary>

@@ -108,7 +108,7 @@ namespace SybeFen
                         }
                     }
 
-                    list.Add(attr.attrName);
+                    list.Add(key);
 
                 }
                 else
@@ -331,6 +331,7 @@ namespace SybeFen
                 nd = nd.NextSibling;
             //属性值
             mode = nodeAttributeValue(nd, "mode");
+            name = nodeAttributeValue(nd, "name");
             
         
            
@@ -387,9 +388,11 @@ namespace SybeFen
                         if (val.Length > 0)
                             attr.HLValue = double.Parse(val);
 
+                        // The file holds the default on the channel's 0–MaxDMX range; toXML scales it
+                        // up from 0–255, so it is scaled back here.
                         val = nodeAttributeValue(ndChannelType, "default");
                         if (val.Length > 0)
-                            attr.DefValue = double.Parse(val);
+                            attr.DefValue = double.Parse(val) * 255.0 / attr.MaxDMX;
 
                         //ChannelFunction子属性
                         if (ndChannelType.FirstChild != null)
