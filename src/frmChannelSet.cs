@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.ComponentModel;
+using System.Data;
 using System.Windows.Forms;
 
 #endregion
@@ -28,7 +29,11 @@ namespace SybeFen
             // A channel with no table gets an empty one, so rows added here stay with it.
             if (channel.channelSets == null)
                 channel.channelSets = FixtureInfo.buildChanneSets(new ArrayList());
-            grdChannelSets.DataSource = channel.channelSets;
+            // The grid holds its own rows: Mono's DataGridView fails on a new row bound to a table.
+            foreach (DataColumn column in channel.channelSets.Columns)
+                grdChannelSets.Columns.Add(column.ColumnName, column.Caption);
+            foreach (DataRow row in channel.channelSets.Rows)
+                grdChannelSets.Rows.Add(row.ItemArray);
         }
 
         protected override void Dispose(bool disposing)
@@ -91,10 +96,14 @@ namespace SybeFen
 
         private void frmChannelSet_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // toXML reads every row, and a deleted row cannot be read, so the edits are
-            // committed and accepted here.
+            // The table takes the grid's rows back, accepted, since toXML reads every row.
             grdChannelSets.EndEdit();
-            this.BindingContext[channel.channelSets].EndCurrentEdit();
+            channel.channelSets.Rows.Clear();
+            foreach (DataGridViewRow row in grdChannelSets.Rows)
+            {
+                if (row.IsNewRow) continue;
+                channel.channelSets.Rows.Add(row.Cells[0].Value, row.Cells[1].Value, row.Cells[2].Value);
+            }
             channel.channelSets.AcceptChanges();
         }
     }

@@ -104,8 +104,9 @@ namespace SybeFen.Tests
             using (frmChannelSet frm = new frmChannelSet(gobo))
             {
                 frm.Show();
-                gobo.channelSets.Rows[0].Delete();
-                gobo.channelSets.Rows.Add("21", "30", "Gobo 3");
+                DataGridView grid = find<DataGridView>(frm, "grdChannelSets");
+                grid.Rows.RemoveAt(0);
+                grid.Rows.Add("21", "30", "Gobo 3");
                 find<Button>(frm, "btnOK").PerformClick();
             }
 
