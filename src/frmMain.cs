@@ -293,46 +293,36 @@ namespace SybeFen
 
         private void btnOpenDefinition_Click(object sender, EventArgs e)
         {
-            OpenFileDialog dlg = new OpenFileDialog();
-            dlg.Filter = "所有文件|*.*";
-            if (dlg.ShowDialog() != DialogResult.OK) return;
-            try
-            {
-                loadDefinition(dlg.FileName);
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show(ex.Message);
-            }
+            runOnFile(new OpenFileDialog(), "所有文件|*.*", loadDefinition);
         }
 
         private void btnOpenXML_Click(object sender, EventArgs e)
         {
-            OpenFileDialog dlg = new OpenFileDialog();
-            dlg.Filter = "XML文件|*.xml";
-            if (dlg.ShowDialog() != DialogResult.OK) return;
-            try
-            {
-                loadXML(dlg.FileName);
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show(ex.Message);
-            }
+            runOnFile(new OpenFileDialog(), "XML文件|*.xml", loadXML);
         }
 
         private void btnSave_Click(object sender, EventArgs e)
         {
-            SaveFileDialog dlg = new SaveFileDialog();
-            dlg.Filter = "XML文件|*.xml";
-            if (dlg.ShowDialog() != DialogResult.OK) return;
-            try
+            runOnFile(new SaveFileDialog(), "XML文件|*.xml", saveXML);
+        }
+
+        /// <summary>
+        /// Runs the job on the file picked in the dialog and shows its error in a message box.
+        /// </summary>
+        private void runOnFile(FileDialog dlg, string filter, Action<string> job)
+        {
+            using (dlg)
             {
-                saveXML(dlg.FileName);
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show(ex.Message);
+                dlg.Filter = filter;
+                if (dlg.ShowDialog() != DialogResult.OK) return;
+                try
+                {
+                    job(dlg.FileName);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message);
+                }
             }
         }
     }
