@@ -107,12 +107,13 @@ namespace SybeFen
         public Result initialize()
         {
             Result result = new Result();
+            XmlTextReader belvoviaReader = null;
             try
             {
                 dictionary = new Hashtable();
                 _list = new ArrayList();
                 //用XmlReader读取XML文档。
-                XmlTextReader belvoviaReader = new XmlTextReader(dictFile);
+                belvoviaReader = new XmlTextReader(dictFile);
                 belvoviaReader.XmlResolver = null;
                 //读到根节点
                 if (!belvoviaReader.IsStartElement())
@@ -154,6 +155,11 @@ namespace SybeFen
             catch (Exception ex)
             {
                 result.rstInfo = "初始化字典发生错误：" + ex.Message;
+            }
+            finally
+            {
+                if (belvoviaReader != null)
+                    belvoviaReader.Close();
             }
             return result;
         }

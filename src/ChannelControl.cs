@@ -167,6 +167,7 @@ namespace SybeFen
             frmChannelSet frm = new frmChannelSet(channel);
 
             frm.ShowDialog();
+            frm.Dispose();
 
         }
 
@@ -231,6 +232,7 @@ namespace SybeFen
         {
             loaded = false;
             DataTable dt = getAttributeList();
+            cmbName.SelectedIndex = -1;
             for (int i = 0; i < dt.Rows.Count; i++)
             {
                 DataRow row = dt.Rows[i];
@@ -240,7 +242,8 @@ namespace SybeFen
                     break;
                 }
             }
-            // Row 0 is the empty placeholder. When no row matches, the raw text is shown instead.
+            // Row 0 is the empty placeholder. When no row matches, nothing stays selected and the
+            // raw text is shown instead.
             if (cmbName.SelectedIndex <= 0)
                 cmbName.Text = attrValue;
             loaded = true;

@@ -82,7 +82,8 @@ namespace SybeFen
                                 string attrName = line.Substring(line.IndexOf(";") + 1).Trim().ToUpper();
                                 //读取接下来的值表
                                 ArrayList list = new ArrayList();
-                                // Reads lines until REND, so this block consumes the whole table.
+                                // Reads lines until REND, or the end of the file, so this block
+                                // consumes the whole table.
                                 while ((line = sr.ReadLine()) != null)
                                 {
                                     if (line.StartsWith("REND")) break;
@@ -108,7 +109,7 @@ namespace SybeFen
                                 {
                                     attr.channelSets = FixtureInfo.buildChanneSets(list);
                                 }
-
+                                if (line == null) break;
                             }
 
 
@@ -170,9 +171,12 @@ namespace SybeFen
                                 // leaves out.
                                 if (def == -1 || attr.feature.Equals("DIMMER"))
                                     def = 0;
-                                attr.DefValue = def;
+                                // A fine row keeps the default and highlight its coarse row set.
+                                if (!(exist && isFine))
+                                    attr.DefValue = def;
                                 int hl = int.Parse(values[10]);
-                                attr.HLValue = hl;
+                                if (!(exist && isFine))
+                                    attr.HLValue = hl;
 
                                 // Entries that already exist were updated in place above.
                                 if (!exist)

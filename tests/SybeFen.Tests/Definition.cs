@@ -18,7 +18,7 @@ namespace SybeFen.Tests
             "NAME \"Acme Lights\" \"Spot 1\"\n" +
             "DMX\n" +
             "CH 0 0 1 0 0 0 0 Pan 128 0 0\n" +
-            "CH 0 0 2 0 0 0 0 PanFine 128 0 0\n" +
+            "CH 0 0 2 0 0 0 0 PanFine 0 0 0\n" +
             "CH 0 0 3 0 0 0 0 Tilt 128 0 0\n" +
             "CH 0 0 4 0 0 0 0 TiltLow 128 0 0\n" +
             "CH 0 0 5 0 0 0 0 Gobo1 -1 0 0\n" +
