@@ -171,12 +171,13 @@ namespace SybeFen
                                 // leaves out.
                                 if (def == -1 || attr.feature.Equals("DIMMER"))
                                     def = 0;
+                                int hl = int.Parse(values[10]);
                                 // A fine row keeps the default and highlight its coarse row set.
                                 if (!(exist && isFine))
+                                {
                                     attr.DefValue = def;
-                                int hl = int.Parse(values[10]);
-                                if (!(exist && isFine))
                                     attr.HLValue = hl;
+                                }
 
                                 // Entries that already exist were updated in place above.
                                 if (!exist)
