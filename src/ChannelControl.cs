@@ -204,7 +204,7 @@ namespace SybeFen
                     FixtureAttribute attrb = dictionary.search(name);
                     row = dtList.NewRow();
                     row["attrName"] = attrb.ATTRNAME;
-                    row["showName"] = attrb.orignalName + "    " + attrb.chineseName;
+                    row["showName"] = attrb.originalName + "    " + attrb.chineseName;
                     dtList.Rows.Add(row);
                 }
             }

@@ -107,7 +107,7 @@ namespace SybeFen
                                 // upper-cased name, so a RANGE before its DMX row is dropped.
                                 if (attr != null)
                                 {
-                                    attr.channelSets = FixtureInfo.buildChanneSets(list);
+                                    attr.channelSets = FixtureInfo.buildChannelSets(list);
                                 }
                                 if (line == null) break;
                             }

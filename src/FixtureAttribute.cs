@@ -17,7 +17,7 @@ namespace SybeFen
         public string feature;
         public string preset;
         public string chineseName;
-        public string orignalName;
+        public string originalName;
         public string PhysFrom;
         public string PhysTo;
         public bool isColorMix;

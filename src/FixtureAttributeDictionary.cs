@@ -140,7 +140,7 @@ namespace SybeFen
                         // missing one throws and stops loading.
                         FixtureAttribute attr = createAttribute(childNode.FirstChild);
                         attr.chineseName = childNode.Attributes["chineseName"].Value;
-                        attr.orignalName = childNode.Attributes["name"].Value;
+                        attr.originalName = childNode.Attributes["name"].Value;
                         // Keys come from ATTRNAME, and search upper-cases its argument, so stored
                         // keys must already be upper case for lookups to ignore case. A duplicate
                         // key makes Hashtable.Add throw, which ends loading at that entry.

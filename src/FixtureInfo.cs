@@ -241,7 +241,7 @@ namespace SybeFen
                     ndFunc.SetAttribute("physto", attr.PhysTo);
                 }
 
-                //ChanneSet
+                //ChannelSet
                 if (attr.channelSets != null && attr.channelSets.Rows.Count > 0)
                 {
                     foreach (DataRow row in attr.channelSets.Rows)
@@ -412,7 +412,7 @@ namespace SybeFen
                                     chsetList.Add(chset);
 
                                 }
-                                attr.channelSets = buildChanneSets(chsetList);
+                                attr.channelSets = buildChannelSets(chsetList);
 
                             }
                         }
@@ -433,7 +433,7 @@ namespace SybeFen
         /// </summary>
         /// <param name="chsetList"></param>
         /// <returns></returns>
-        public static DataTable buildChanneSets(ArrayList chsetList)
+        public static DataTable buildChannelSets(ArrayList chsetList)
         {
             // Fixed column order from, to, name. toXML and the grid depend on it, and the captions
             // match the column names for display. AcceptChanges leaves every row Unchanged.
@@ -503,7 +503,7 @@ namespace SybeFen
         /// 从细调的属性特征值，生成粗调本身的属性特征值，数目和细调属性一致。去掉参数为0的属性，输出为列表
         /// </summary>
         /// <returns></returns>
-        public ArrayList extendAttribtes()
+        public ArrayList extendAttributes()
         {
             // Gives one list entry per DMX channel: a coarse-only copy of each attribute, then a
             // fine-only copy when Fine > 0. Order follows Hashtable enumeration, not the sorted

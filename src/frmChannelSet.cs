@@ -28,7 +28,7 @@ namespace SybeFen
             this.channel = channel;
             // A channel with no table gets an empty one, so rows added here stay with it.
             if (channel.channelSets == null)
-                channel.channelSets = FixtureInfo.buildChanneSets(new ArrayList());
+                channel.channelSets = FixtureInfo.buildChannelSets(new ArrayList());
             // The grid holds its own rows: Mono's DataGridView fails on a new row bound to a table.
             foreach (DataColumn column in channel.channelSets.Columns)
                 grdChannelSets.Columns.Add(column.ColumnName, column.Caption);

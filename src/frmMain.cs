@@ -227,7 +227,7 @@ namespace SybeFen
             txtName.Text = info.name;
             txtMode.Text = info.Mode;
 
-            ArrayList list = info.extendAttribtes();
+            ArrayList list = info.extendAttributes();
             int count = 0;
             foreach (FixtureAttribute attr in list)
                 count = Math.Max(count, Math.Max(attr.Coarse, attr.Fine));

@@ -95,7 +95,7 @@ namespace SybeFen.Tests
         {
             FixtureInfo info = Definition.convert();
 
-            ArrayList list = info.extendAttribtes();
+            ArrayList list = info.extendAttributes();
 
             Assert.Equal(6, list.Count);
             foreach (FixtureAttribute attr in list)
