@@ -216,11 +216,11 @@ namespace SybeFen
             // Ignores selection changes made while binding or while setting the name in code.
             if (!loaded) return;
             //属性名发生更改，检查设定特殊默认值。
-            string oldName = cmbName.SelectedValue.ToString();
+            string newName = cmbName.SelectedValue.ToString();
             // Named ranges survive a name change. The dictionary attribute replaces the rest, then
             // feature-specific defaults are applied.
             DataTable chset = channel.channelSets;
-            channel = FixtureAttributeDictionary.getStaticDictionary().search(oldName);
+            channel = FixtureAttributeDictionary.getStaticDictionary().search(newName);
             if (channel.feature.ToUpper().Equals("POSITION"))
                 channel.DefValue = 127;
             if (channel.feature.ToUpper().Equals("DIMMER"))
