@@ -54,7 +54,7 @@ namespace SybeFen
                                 if (values[7] != null)
                                     info.Mode = values[5] + values[7];
                                 else
-                                    info.Mode = values[2] + values[4]; ;
+                                    info.Mode = values[2] + values[4];
 
                             }
                             //厂家名称
@@ -162,8 +162,8 @@ namespace SybeFen
 
                                 }
 
-                                int function = int.Parse(values[3]);
-                                attr.setDMX(function, isFine);
+                                int dmxChannel = int.Parse(values[3]);
+                                attr.setDMX(dmxChannel, isFine);
 
                                 //默认值与high Light 值
                                 int def = int.Parse(values[9]);
