@@ -91,7 +91,7 @@ namespace SybeFen.Tests
         }
 
         [Fact]
-        public void ExtendAttribtesGivesOneEntryPerDmxChannel()
+        public void ExtendAttributesGivesOneEntryPerDmxChannel()
         {
             FixtureInfo info = Definition.convert();
 
